@@ -9,7 +9,6 @@ using System;
 using Deklarit.Configuration;
 using System.Data;
 using Deklarit.Data;
-using Microsoft.Practices.EnterpriseLibrary.PolicyInjection.CallHandlers;
 using Microsoft.Practices.EnterpriseLibrary.Common;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.PolicyInjection;

@@ -1,0 +1,9 @@
+namespace SelbeVel
+{
+    public interface IConfigurationProvider
+    {
+        void SetConnectionString(string sConnStr);
+
+        string ConnectionString { get; }
+    }
+}
