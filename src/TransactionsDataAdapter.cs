@@ -393,7 +393,10 @@ namespace SelbeVel
 				}
 			}
 			else
+			{
+				Cleanup();
 				throw new ArgumentException(resourceManager.GetString("nulldset"));
+			}
 			return 0;
 		}
 

@@ -36,6 +36,8 @@ namespace SelbeVel
 
         private void init_reader()
         {
+            // Releases what an earlier Open left, since the fields below are overwritten.
+            Dispose();
             Initialize();
             dsDefault = new DataStore(new SqlServer2005Handler(), "System.Data.SqlClient", Configuration.ConnectionString, DeklaritTransaction.TransactionSlotName);
             m_Disposed = false;
@@ -106,7 +108,7 @@ namespace SelbeVel
                 {
                     // The nested finally blocks make sure the connection and then the data store
                     // are closed even when an earlier step throws.
-                    connDefault.Close();
+                    connDefault?.Close();
                 }
                 finally
                 {
@@ -122,7 +124,7 @@ namespace SelbeVel
 
         protected void Cleanup()
         {
-            dsDefault.Dispose();
+            dsDefault?.Dispose();
         }
 
         private void Initialize()

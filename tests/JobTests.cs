@@ -208,6 +208,8 @@ public class JobTests
         Assert.Equal("2 b", Rows(ds));
         Assert.False(rows.Read());
         reader.Dispose();
+
+        new TransactionsDataReader().Dispose();
     }
 
     [Fact]
