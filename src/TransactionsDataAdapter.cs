@@ -178,8 +178,7 @@ namespace SelbeVel
 		{
 			get
 			{
-				DataTableMappingCollection tableMappings = new DataTableMappingCollection();
-				return tableMappings;
+				return new DataTableMappingCollection();
 			}
 		}
 
